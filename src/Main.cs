@@ -334,8 +334,8 @@ namespace QuadMod
             _drone._propVisuals = new Transform[4] {
                 _droneRoot.Find("propFR"),
                 _droneRoot.Find("propBR"),
-                _droneRoot.Find("propFL"),
-                _droneRoot.Find("propBL")
+                _droneRoot.Find("propBL"),
+                _droneRoot.Find("propFL")
             };
 
             // The replay time is captured so a reset can rewind the replay to the moment the drone

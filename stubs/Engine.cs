@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
@@ -92,7 +91,8 @@ namespace UnityEngine
                     }
                     catch (TargetInvocationException e)
                     {
-                        ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                        // As in Unity, an exception in a message is logged and the frame goes on.
+                        Console.Error.WriteLine(e.InnerException);
                     }
                     return;
                 }
