@@ -49,7 +49,7 @@ namespace QuadMod.Tests
 
         protected static UIController Overlay => UnityEngine.Object.FindObjectOfType<UIController>();
 
-        protected static Transform Camera => UnityEngine.Object.FindObjectOfType<CameraController>()._actualCam;
+        protected static Transform GameCamera => UnityEngine.Object.FindObjectOfType<CameraController>()._actualCam;
 
         protected static Drone.Drone Quad => UnityEngine.Object.FindObjectOfType<Drone.Drone>();
 

@@ -46,7 +46,7 @@ namespace QuadMod.Drone
 
             // Keeps the current heading but clears pitch and roll, so a crashed craft sits level.
             // Velocities are zeroed first so it does not carry the crash motion.
-            transform.rotation = Quaternion.LookRotation(transform.forward, Vector3.up);
+            transform.rotation = Quaternion.LookRotation(new Vector3(transform.forward.x, 0f, transform.forward.z), Vector3.up);
             // Re-seeds the input to the new pose. Otherwise the desired rotation would keep
             // pulling the craft back toward its old attitude.
             _controllerSetup.Reset(transform.rotation);
