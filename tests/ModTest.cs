@@ -30,6 +30,7 @@ namespace QuadMod.Tests
             }
             Preferences.Deadzone = 0.008f;
             Preferences.Use3DMode = Preferences.GamepadMode = false;
+            Preferences.Save();
 
             Game.LoadLevel(0);
             ReInput.Connect(Radio);
