@@ -44,7 +44,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            return Engine.Live<T>().FirstOrDefault(c => c != null);
+            return Engine.Live<T>().FirstOrDefault();
         }
 
         public static T Instantiate<T>(T original) where T : Object

@@ -9,9 +9,6 @@ namespace Rewired
 {
     public class ControllerStatusChangedEventArgs : EventArgs
     {
-        public ControllerStatusChangedEventArgs(Controller controller) { controllerId = controller.id; }
-
-        public int controllerId { get; }
     }
 
     public class Controller
@@ -46,18 +43,7 @@ namespace Rewired
 
     public class Player
     {
-        public Player(int id, string name)
-        {
-            this.id = id;
-            this.name = name;
-            controllers = new ControllerHelper();
-        }
-
-        public int id { get; }
-
-        public string name { get; }
-
-        public ControllerHelper controllers { get; }
+        public ControllerHelper controllers { get; } = new ControllerHelper();
 
         public class ControllerHelper
         {
@@ -97,7 +83,7 @@ namespace Rewired
         {
             controllers._joysticks.Add(joystick);
             players.AllPlayers[0].controllers.AddController(joystick, true);
-            ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick));
+            ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs());
         }
 
         public static void Disconnect(Joystick joystick)
@@ -105,7 +91,7 @@ namespace Rewired
             controllers._joysticks.Remove(joystick);
             foreach (Player player in players.AllPlayers)
                 player.controllers.RemoveController(joystick);
-            ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick));
+            ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs());
         }
 
         internal static void Clear()
@@ -117,7 +103,8 @@ namespace Rewired
 
         public sealed class PlayerHelper
         {
-            public IList<Player> AllPlayers { get; } = new List<Player> { new Player(9999999, "System"), new Player(0, "Player0") }.AsReadOnly();
+            // The System player, then the one player.
+            public IList<Player> AllPlayers { get; } = new List<Player> { new Player(), new Player() }.AsReadOnly();
         }
 
         public sealed class ControllerHelper
