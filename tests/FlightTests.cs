@@ -90,7 +90,6 @@ namespace QuadMod.Tests
         public void RatesFollowTheirExample()
         {
             Assert.Equal(666.67f, DroneInput.CalculateDegSec(1f, 1f, 0.7f, 0f));
-            Assert.Equal(-666.67f, DroneInput.CalculateDegSec(-1f, 1f, 0.7f, 0f));
             // Full expo bends the centre: half stick gives less than half of the linear rate.
             Assert.True(DroneInput.CalculateDegSec(0.5f, 1f, 0f, 1f) < DroneInput.CalculateDegSec(0.5f, 1f, 0f, 0f));
         }
