@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
 using QuadMod.Data;
 using QuadMod.Input;
 using QuadMod.UI.Components;
@@ -227,30 +230,52 @@ namespace QuadMod.Tests
             Preferences.LiftInducedDragConstant = 1.5f; Preferences.DragConstant = 3f;
             Preferences.DragHorizontalCoefficient = 0.002f; Preferences.DragVerticalCoefficient = 0.003f;
             Preferences.SetJoystick(0);
-            float[] saved = Values();
+            float[] saved = Values(typeof(Preferences));
 
             // Loading again, as at the next start, reads back every value.
-            typeof(Preferences).TypeInitializer.Invoke(null, null);
-
-            Assert.Equal(saved, Values());
-            Assert.Equal((5, false, true), (Preferences.AxisIds[3], Preferences.AxisFullRange[3], Preferences.AxisInvert[3]));
-            Assert.Equal("Test Radio", Preferences.JoystickName);
+            (float[] loadedValues, (int, bool, bool) axis, object joystickName) = LoadAtNextStart(out WeakReference nextStart);
+            for (int i = 0; nextStart.IsAlive && i < 10; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            Assert.False(nextStart.IsAlive);
             Find<Button>(Window + "Rates/Rates Graph/Info/Reset To Defaults").onClick.Invoke();
             Find<Button>(Window + "Physics/Reset To Defaults").onClick.Invoke();
+
+            Assert.Equal(saved, loadedValues);
+            Assert.Equal((5, false, true), axis);
+            Assert.Equal("Test Radio", joystickName);
         }
 
-        private static float[] Values()
+        // A fresh copy of the mod runs its static constructor; the stand-ins, and so PlayerPrefs,
+        // stay shared. The copy is unhooked and unloaded, as Harmony, meeting two copies, may
+        // patch from the wrong one.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static (float[], (int, bool, bool), object) LoadAtNextStart(out WeakReference context)
         {
-            return new[] {
-                Preferences.CameraAngle, Preferences.CameraFov, Preferences.Deadzone,
-                Preferences.Use3DMode ? 1f : 0f, Preferences.GamepadMode ? 1f : 0f,
-                Preferences.RcRateP, Preferences.RcRateR, Preferences.RcRateY,
-                Preferences.RateP, Preferences.RateR, Preferences.RateY,
-                Preferences.ExpoP, Preferences.ExpoR, Preferences.ExpoY,
-                Preferences.GravityConstant, Preferences.Mass, Preferences.MaxThrust,
-                Preferences.LiftInducedDragConstant, Preferences.DragConstant,
-                Preferences.DragHorizontalCoefficient, Preferences.DragVerticalCoefficient
+            AssemblyLoadContext nextStart = new AssemblyLoadContext("next start", true);
+            context = new WeakReference(nextStart);
+            Type loaded = nextStart.LoadFromAssemblyPath(typeof(Preferences).Assembly.Location).GetType(typeof(Preferences).FullName);
+            Func<string, object> field = name => loaded.GetField(name).GetValue(null);
+            (float[], (int, bool, bool), object) loadedValues = (Values(loaded), (((int[]) field("AxisIds"))[3], ((bool[]) field("AxisFullRange"))[3], ((bool[]) field("AxisInvert"))[3]), field("JoystickName"));
+
+            Action<ControllerStatusChangedEventArgs> handler = loaded.GetMethod("ReInputControllersChanged", BindingFlags.NonPublic | BindingFlags.Static).CreateDelegate<Action<ControllerStatusChangedEventArgs>>();
+            ReInput.ControllerConnectedEvent -= handler;
+            ReInput.ControllerDisconnectedEvent -= handler;
+            nextStart.Unload();
+            return loadedValues;
+        }
+
+        private static float[] Values(Type preferences)
+        {
+            string[] names = {
+                "CameraAngle", "CameraFov", "Deadzone", "Use3DMode", "GamepadMode",
+                "RcRateP", "RcRateR", "RcRateY", "RateP", "RateR", "RateY", "ExpoP", "ExpoR", "ExpoY",
+                "GravityConstant", "Mass", "MaxThrust", "LiftInducedDragConstant", "DragConstant",
+                "DragHorizontalCoefficient", "DragVerticalCoefficient"
             };
+            return names.Select(name => Convert.ToSingle(preferences.GetField(name).GetValue(null))).ToArray();
         }
 
         [Fact]
