@@ -24,9 +24,7 @@ Engine.Frame();
 Console.WriteLine("Mod on: " + info.Id);
 
 Transform camera = UnityEngine.Object.FindObjectOfType<CameraController>()._actualCam;
-Input.Press(KeyCode.Space);
-Engine.Frame();
-Input.Release(KeyCode.Space);
+Press(KeyCode.Space);
 Rigidbody drone = UnityEngine.Object.FindObjectOfType<Rigidbody>();
 Console.WriteLine("Space: drone spawned at " + drone.transform.position + ", camera at " + camera.position);
 
@@ -36,16 +34,20 @@ Engine.Frame(100);
 Console.WriteLine("Throttle 2 s: drone height " + drone.transform.position.y.ToString("F2") + " m, camera at " + camera.position);
 joystick.SetAxis(0, -1f);
 
-Input.Press(KeyCode.F1);
-Engine.Frame();
-Input.Release(KeyCode.F1);
+Press(KeyCode.F1);
 Console.WriteLine("F1: overlay shown, cursor visible " + Cursor.visible);
 
-Input.Press(KeyCode.Space);
-Engine.Frame();
-Input.Release(KeyCode.Space);
+Press(KeyCode.Space);
 Console.WriteLine("Space: drone removed " + (drone == null) + ", camera back at " + camera.position);
 
 modEntry.OnToggle(modEntry, false);
 Engine.Frame();
 Console.WriteLine("Mod off: controller removed " + (UnityEngine.Object.FindObjectOfType<QuadMod.QuadModController>() == null));
+
+// A key held for one frame.
+static void Press(KeyCode key)
+{
+    Input.Press(key);
+    Engine.Frame();
+    Input.Release(key);
+}
