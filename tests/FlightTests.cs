@@ -84,6 +84,11 @@ namespace QuadMod.Tests
             Radio.SetAxis(Throttle, -1f);
             Engine.Frame(300);
             Assert.Equal(0f, Quad.transform.position.y, 3);
+
+            // A target 350 degrees round is 10 degrees back: the PID takes the short way.
+            Drone.PIDQuat pid = new Drone.PIDQuat { kP = 1f };
+            pid.Update(Quaternion.identity, Quaternion.AngleAxis(350f, Vector3.up), 0.02f);
+            Assert.Equal(-10f, pid.GetOutput().y, 2);
         }
 
         [Fact]

@@ -157,6 +157,14 @@ namespace QuadMod.Tests
             Radio.SetAxis(4, 1f);
             Engine.Frame();
             Assert.Equal(5, Preferences.AxisIds[2]);
+
+            // Closing the menu with F1 cancels too: a stick moved while flying is not assigned.
+            Press(KeyCode.F1);
+            Find<Button>(pitch + "Assign New Axis").onClick.Invoke();
+            Press(KeyCode.F1);
+            Radio.SetAxis(3, 1f);
+            Engine.Frame();
+            Assert.Equal(5, Preferences.AxisIds[2]);
         }
 
         [Fact]

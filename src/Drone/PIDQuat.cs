@@ -36,6 +36,11 @@ namespace QuadMod.Drone
             // Error lies in current's local frame, matching the relative torque it drives.
             Quaternion error = Quaternion.Inverse(current) * target;
             error.ToAngleAxis(out var angle, out var angularDifference);
+            // Past 180 degrees the short way round is the other way.
+            if (angle > 180f)
+            {
+                angle -= 360f;
+            }
 
             errorPOld = errorP;
             // ToAngleAxis returns the angle in degrees, so the gains are tuned for degree-scaled

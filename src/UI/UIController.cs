@@ -67,6 +67,11 @@ namespace QuadMod.UI
         public void SetMenuVisible(bool visible)
         {
             _settingsMenu.SetActive(visible);
+            // Hiding the menu leaves this component enabled, so a pending remap is ended here.
+            if (!visible)
+            {
+                CancelRemap();
+            }
         }
 
         void ChangeSection(Section section)
