@@ -35,26 +35,26 @@ namespace QuadMod.UI {
             resetButton.onClick.AddListener(() => ResetToDefaults());
 
             _gravitySlider = transform.Find("Gravity").gameObject.AddComponent<PhysicsSlider>();
-            _gravitySlider.Init(this, PhysicsValue.Gravity, Preferences.GravityConstant, 6f, 20f, "{0:0.00}", 1f);
+            _gravitySlider.Init(this, PhysicsValue.Gravity, Preferences.GravityConstant, Preferences.MinGravity, Preferences.MaxGravity, "{0:0.00}", 1f);
 
             _massSlider = transform.Find("Mass").gameObject.AddComponent<PhysicsSlider>();
             // Mass is stored in kilograms but shown in grams: 0.75 displays as "750g".
-            _massSlider.Init(this, PhysicsValue.Mass, Preferences.Mass, 0.1f, 1.2f, "{0:0}g", 1000f);
+            _massSlider.Init(this, PhysicsValue.Mass, Preferences.Mass, Preferences.MinMass, Preferences.MaxMass, "{0:0}g", 1000f);
 
             _maxThrustSlider = transform.Find("Max Thrust").gameObject.AddComponent<PhysicsSlider>();
-            _maxThrustSlider.Init(this, PhysicsValue.MaxThrust, Preferences.MaxThrust, 5f, 40f, "{0:0.0}", 1f);
+            _maxThrustSlider.Init(this, PhysicsValue.MaxThrust, Preferences.MaxThrust, Preferences.MinMaxThrust, Preferences.MaxMaxThrust, "{0:0.0}", 1f);
 
             _liftInducedSlider = transform.Find("Lift Induced").gameObject.AddComponent<PhysicsSlider>();
-            _liftInducedSlider.Init(this, PhysicsValue.LiftInduced, Preferences.LiftInducedDragConstant, 0.5f, 3f, "{0:0.000}", 1f);
+            _liftInducedSlider.Init(this, PhysicsValue.LiftInduced, Preferences.LiftInducedDragConstant, Preferences.MinLiftInducedDrag, Preferences.MaxLiftInducedDrag, "{0:0.000}", 1f);
 
             _parasiticSlider = transform.Find("Parasitic").gameObject.AddComponent<PhysicsSlider>();
-            _parasiticSlider.Init(this, PhysicsValue.Parasitic, Preferences.DragConstant, 0.5f, 5f, "{0:0.000}", 1f);
+            _parasiticSlider.Init(this, PhysicsValue.Parasitic, Preferences.DragConstant, Preferences.MinDrag, Preferences.MaxDrag, "{0:0.000}", 1f);
 
             _horizontalSlider = transform.Find("Horizontal").gameObject.AddComponent<PhysicsSlider>();
-            _horizontalSlider.Init(this, PhysicsValue.Horizontal, Preferences.DragHorizontalCoefficient, 0.0001f, 0.01f, "{0:0.0000}", 1f);
+            _horizontalSlider.Init(this, PhysicsValue.Horizontal, Preferences.DragHorizontalCoefficient, Preferences.MinHorizontalCoefficient, Preferences.MaxHorizontalCoefficient, "{0:0.0000}", 1f);
 
             _verticalSlider = transform.Find("Vertical").gameObject.AddComponent<PhysicsSlider>();
-            _verticalSlider.Init(this, PhysicsValue.Vertical, Preferences.DragVerticalCoefficient, 0.0001f, 0.01f, "{0:0.0000}", 1f);
+            _verticalSlider.Init(this, PhysicsValue.Vertical, Preferences.DragVerticalCoefficient, Preferences.MinVerticalCoefficient, Preferences.MaxVerticalCoefficient, "{0:0.0000}", 1f);
         }
 
         /// <summary>
@@ -62,13 +62,13 @@ namespace QuadMod.UI {
         /// ValueChanged, which saves them.
         /// </summary>
         private void ResetToDefaults() {
-            _gravitySlider.SetValue(12.85f);
-            _massSlider.SetValue(0.75f);
-            _maxThrustSlider.SetValue(35.5f);
-            _liftInducedSlider.SetValue(0.768f);
-            _parasiticSlider.SetValue(2.684f);
-            _horizontalSlider.SetValue(0.0015f);
-            _verticalSlider.SetValue(0.0056f);
+            _gravitySlider.SetValue(Preferences.DefaultGravity);
+            _massSlider.SetValue(Preferences.DefaultMass);
+            _maxThrustSlider.SetValue(Preferences.DefaultMaxThrust);
+            _liftInducedSlider.SetValue(Preferences.DefaultLiftInducedDrag);
+            _parasiticSlider.SetValue(Preferences.DefaultDrag);
+            _horizontalSlider.SetValue(Preferences.DefaultHorizontalCoefficient);
+            _verticalSlider.SetValue(Preferences.DefaultVerticalCoefficient);
         }
 
         public void ValueChanged(PhysicsValue physicsValue, float value) {
