@@ -49,9 +49,9 @@ namespace QuadMod.Drone
             // The integral sums raw error per call without deltaTime, so kI depends on the call
             // rate.
             errorI = errorI + errorP;
-            Vector3 tmp = (errorP - errorPOld) / deltaTime;
+            Vector3 slope = (errorP - errorPOld) / deltaTime;
             // Low-pass derivative: 0.2 of the old value plus 0.8 of the new slope.
-            errorD = 0.2f * (errorD + 4f * tmp);
+            errorD = 0.2f * (errorD + 4f * slope);
         }
 
         public Vector3 GetOutput()

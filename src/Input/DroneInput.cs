@@ -83,16 +83,16 @@ namespace QuadMod.Input
 
         public bool GetReset()
         {
-            bool t = _reset;
+            bool reset = _reset;
             _reset = false;
-            return t;
+            return reset;
         }
 
         public bool GetSetResetPoint()
         {
-            bool t = _setResetPoint;
+            bool setResetPoint = _setResetPoint;
             _setResetPoint = false;
-            return t;
+            return setResetPoint;
         }
 
         public float GetThrottle() { return _contThrottle; }

@@ -32,7 +32,7 @@ namespace QuadMod.Patches
     }
 
     [HarmonyPatch(typeof(CameraController), "NewUpdateCameraCode")]
-    class NewUpdatCameraPatch
+    class NewUpdateCameraPatch
     {
         private static bool Prefix()
         {

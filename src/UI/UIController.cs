@@ -35,24 +35,24 @@ namespace QuadMod.UI
 
             _settingsMenu = transform.Find("Settings").gameObject;
 
-            var sidePanelPaths = "Settings/SidePanel/";
-            transform.Find(sidePanelPaths + "Header/YouTubeButton").GetComponent<Button>().onClick.AddListener(() => Application.OpenURL("https://www.youtube.com/examplepilot"));
-            transform.Find(sidePanelPaths + "Header/InstagramButton").GetComponent<Button>().onClick.AddListener(() => Application.OpenURL("https://www.instagram.com/examplepilot"));
+            var sidePanelPath = "Settings/SidePanel/";
+            transform.Find(sidePanelPath + "Header/YouTubeButton").GetComponent<Button>().onClick.AddListener(() => Application.OpenURL("https://www.youtube.com/examplepilot"));
+            transform.Find(sidePanelPath + "Header/InstagramButton").GetComponent<Button>().onClick.AddListener(() => Application.OpenURL("https://www.instagram.com/examplepilot"));
 
-            _axisRemapper = transform.Find(sidePanelPaths + "Remapping").gameObject;
-            _remappingLabel = transform.Find(sidePanelPaths + "Remapping/Remapping String").GetComponent<Text>();
-            _cancelRemap = transform.Find(sidePanelPaths + "Remapping/Cancel").GetComponent<Button>();
+            _axisRemapper = transform.Find(sidePanelPath + "Remapping").gameObject;
+            _remappingLabel = transform.Find(sidePanelPath + "Remapping/Remapping String").GetComponent<Text>();
+            _cancelRemap = transform.Find(sidePanelPath + "Remapping/Cancel").GetComponent<Button>();
 
             _cancelRemap.onClick.AddListener(() => CancelRemap());
             _axisRemapper.SetActive(false);
 
-            transform.Find(sidePanelPaths + "SectionButtons/ControllerButton").GetComponent<Toggle>().onValueChanged.AddListener((bool selected) => { if (selected) ChangeSection(Section.Controller); });
-            transform.Find(sidePanelPaths + "SectionButtons/RatesButton").GetComponent<Toggle>().onValueChanged.AddListener((bool selected) => { if (selected) ChangeSection(Section.Rates); });
-            transform.Find(sidePanelPaths + "SectionButtons/PhysicsButton").GetComponent<Toggle>().onValueChanged.AddListener((bool selected) => { if (selected) ChangeSection(Section.Physics); });
+            transform.Find(sidePanelPath + "SectionButtons/ControllerButton").GetComponent<Toggle>().onValueChanged.AddListener((bool selected) => { if (selected) ChangeSection(Section.Controller); });
+            transform.Find(sidePanelPath + "SectionButtons/RatesButton").GetComponent<Toggle>().onValueChanged.AddListener((bool selected) => { if (selected) ChangeSection(Section.Rates); });
+            transform.Find(sidePanelPath + "SectionButtons/PhysicsButton").GetComponent<Toggle>().onValueChanged.AddListener((bool selected) => { if (selected) ChangeSection(Section.Physics); });
 
-            ControllerMenu controlMenu = transform.Find(sidePanelPaths + "Settings window/Controls").gameObject.AddComponent<ControllerMenu>();
-            RatesMenu ratesMenu = transform.Find(sidePanelPaths + "Settings window/Rates").gameObject.AddComponent<RatesMenu>();
-            PhysicsMenu physicsMenu = transform.Find(sidePanelPaths + "Settings window/Physics").gameObject.AddComponent<PhysicsMenu>();
+            ControllerMenu controlMenu = transform.Find(sidePanelPath + "Settings window/Controls").gameObject.AddComponent<ControllerMenu>();
+            RatesMenu ratesMenu = transform.Find(sidePanelPath + "Settings window/Rates").gameObject.AddComponent<RatesMenu>();
+            PhysicsMenu physicsMenu = transform.Find(sidePanelPath + "Settings window/Physics").gameObject.AddComponent<PhysicsMenu>();
 
             // The window order must match the Section enum, since ChangeSection compares the enum
             // value to the array index.
