@@ -25,7 +25,7 @@ namespace QuadMod
         {
             // Only reached after Init has created _harmony, because OnToggle ignores repeated
             // values and starts disabled.
-            _harmony.UnpatchAll(null);
+            _harmony.UnpatchAll();
             if(QuadModController.Instance != null)
             {
                 UnityEngine.Object.Destroy(QuadModController.Instance.gameObject);
@@ -64,7 +64,7 @@ namespace QuadMod
             {
                 // Adding the component in the GameObject constructor runs QuadModController.Awake
                 // immediately, which sets Instance.
-                GameObject modController = new GameObject("QuadModController", new Type[] { typeof(QuadModController) });
+                new GameObject("QuadModController", typeof(QuadModController));
             }
         }
     }
@@ -106,13 +106,13 @@ namespace QuadMod
             // bundle, so only one set of input modules and UI exists.
             if (Instance != null)
             {
-                UnityEngine.Object.DestroyImmediate(base.gameObject);
+                UnityEngine.Object.DestroyImmediate(gameObject);
                 return;
             }
 
             // Kept across scene loads so OnLevelWasLoaded can tear down the drone when a new level
             // loads.
-            UnityEngine.Object.DontDestroyOnLoad(base.gameObject);
+            UnityEngine.Object.DontDestroyOnLoad(gameObject);
 
             UnityEngine.EventSystems.EventSystem eventSystem = UnityEngine.Object.FindObjectOfType<UnityEngine.EventSystems.EventSystem>();
 
@@ -274,7 +274,7 @@ namespace QuadMod
 
         public static byte[] ExtractResource(string filename)
         {
-            using (System.IO.Stream resFilestream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(filename))
+            using (System.IO.Stream resFilestream = Assembly.GetExecutingAssembly().GetManifestResourceStream(filename))
             {
                 if (resFilestream == null)
                 {
@@ -331,7 +331,7 @@ namespace QuadMod
             // _controllerSetup and _rigidbody are assigned before Respawn, which may use them.
             _drone.Respawn(_startPosition, _startRotation);
 
-            _drone._propVisuals = new Transform[4] {
+            _drone._propVisuals = new Transform[Drone.Drone.Props] {
                 _droneRoot.Find("propFR"),
                 _droneRoot.Find("propBR"),
                 _droneRoot.Find("propBL"),
@@ -449,8 +449,8 @@ namespace QuadMod
         /// </summary>
         public void UpdateCamera()
         {
-            ActualCamera.transform.position = _cameraLocator.transform.position;
-            ActualCamera.transform.rotation = _cameraLocator.transform.rotation;
+            ActualCamera.transform.position = _cameraLocator.position;
+            ActualCamera.transform.rotation = _cameraLocator.rotation;
         }
     }
 }

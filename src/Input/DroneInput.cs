@@ -122,7 +122,7 @@ namespace QuadMod.Input
             float main = input;
             float second = 1.0f - Mathf.Abs(input) * grate;
             // This works out to input squared.
-            float curvedValue = input * 1000 * (input * 1000) / 1000000; ;
+            float curvedValue = input * 1000 * (input * 1000) / 1000000;
             main = ((main * curvedValue) * usecurve + (main * (1 - usecurve))) * (rate / 10.0f);
             // If second is zero or below, the result is infinite or flips sign; it is rounded to
             // hundredths.

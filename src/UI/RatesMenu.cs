@@ -82,7 +82,7 @@ namespace QuadMod.UI
             {
                 // i/_numberOfPoints never reaches 1, so the last sample is just below full
                 // positive stick and the curve stops slightly short of the right edge.
-                float input = Mathf.Lerp(-1.0f, 1.0f, ((float)i / (float)_numberOfPoints));
+                float input = Mathf.Lerp(-1.0f, 1.0f, ((float)i / _numberOfPoints));
                 float valueR = DroneInput.CalculateDegSecRoll(input);
                 float valueP = DroneInput.CalculateDegSecPitch(input);
                 float valueY = DroneInput.CalculateDegSecYaw(input);
